@@ -66,14 +66,16 @@ namespace RecentPlayers.Tests
         /// <summary>Moves the stored player's last seen far back, so an update to now shows.</summary>
         public static void SeenLongAgo(ulong steamId)
         {
-            Mod.Store.Players.First(p => p.steamId == steamId.ToString()).lastSeenUtc = "2020-01-01T00:00:00.0000000Z";
+            Stored(steamId).lastSeenUtc = "2020-01-01T00:00:00.0000000Z";
         }
 
-        public static bool SeenNow(RecentPlayer player)
+        public static bool SeenNow(ulong steamId)
         {
-            DateTime seen = DateTime.Parse(player.lastSeenUtc, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            DateTime seen = DateTime.Parse(Stored(steamId).lastSeenUtc, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             return DateTime.UtcNow - seen < TimeSpan.FromMinutes(1);
         }
+
+        private static RecentPlayer Stored(ulong steamId) => Mod.Store.Players.First(p => p.steamId == steamId.ToString());
 
         /// <summary>Opens the quick menu, which also hides any panel left open, and shows the screen.</summary>
         public static void OpenRecentPlayers()

@@ -71,7 +71,7 @@ namespace RecentPlayers.Tests
             Game.SeenLongAgo(902);
             // Still a lobby member: the game frees the slot before Steam drops the member.
             Game.Host.Round.OnPlayerDC(2, 2);
-            Assert.True(Game.SeenNow(Game.Saved(902)));
+            Assert.True(Game.SeenNow(902));
             Assert.DoesNotContain(902UL, Presence.Current());
             Game.Host.Join(2, 902, "Bob");
             Assert.Contains(902UL, Presence.Current());
@@ -84,7 +84,7 @@ namespace RecentPlayers.Tests
             Game.Host.Join(3, 903, "Cleo");
             Game.SeenLongAgo(903);
             Game.Host.Network.Disconnect();
-            Assert.True(Game.SeenNow(Game.Saved(903)));
+            Assert.True(Game.SeenNow(903));
         }
 
         [Fact]
