@@ -30,7 +30,7 @@ namespace RecentPlayers.Example
                 {
                     Run(host, words.FirstOrDefault(), words, rest);
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+                catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
                 {
                     Console.WriteLine(Usage);
                 }
@@ -48,12 +48,14 @@ namespace RecentPlayers.Example
                 case "host":
                     PrintLobby(host.CreateLobby());
                     break;
-                case "data" when words.Length == 3 && host.Network.currentLobby.HasValue:
-                    host.Network.currentLobby.Value.SetData(words[1], words[2]);
-                    PrintLobby(host.Network.currentLobby.Value);
-                    break;
-                case "data":
-                    Console.WriteLine("No lobby: host one first.");
+                case "data" when words.Length == 3:
+                    if (host.Network.currentLobby is Lobby lobby)
+                    {
+                        lobby.SetData(words[1], words[2]);
+                        PrintLobby(lobby);
+                    }
+                    else
+                        Console.WriteLine("No lobby: host one first.");
                     break;
                 case "join" when words.Length >= 4:
                     host.Join(int.Parse(words[1]), ulong.Parse(words[2]), string.Join(" ", words.Skip(3)));

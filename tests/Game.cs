@@ -56,6 +56,22 @@ namespace RecentPlayers.Tests
             return output.ToString();
         }
 
+        /// <summary>Runs the action with a fresh, empty store in place of the shared one, and returns that store.</summary>
+        public static RecentPlayersStore WithFreshStore(Action action)
+        {
+            RecentPlayersStore shared = Mod.Store;
+            Mod.Store = new RecentPlayersStore(Path.Combine(Directory.CreateTempSubdirectory().FullName, "players.json"), Mod.MaxPlayers);
+            try
+            {
+                action();
+                return Mod.Store;
+            }
+            finally
+            {
+                Mod.Store = shared;
+            }
+        }
+
         /// <summary>The player as the shared history file holds them, or null.</summary>
         public static RecentPlayer Saved(ulong steamId)
         {

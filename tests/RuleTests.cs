@@ -49,33 +49,18 @@ namespace RecentPlayers.Tests
         /// <summary>Init's import step alone, into a fresh store, since a second Init would patch twice.</summary>
         private static string Import(params string[] dirs)
         {
-            RecentPlayersStore shared = Mod.Store;
-            Mod.Store = new RecentPlayersStore(Path.Combine(Directory.CreateTempSubdirectory().FullName, "players.json"), 10);
-            try
-            {
-                typeof(Mod).GetMethod("ImportOldHistory", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { dirs });
-                return Mod.Store.Players[0].username;
-            }
-            finally
-            {
-                Mod.Store = shared;
-            }
+            MethodInfo import = typeof(Mod).GetMethod("ImportOldHistory", BindingFlags.NonPublic | BindingFlags.Static);
+            return Game.WithFreshStore(() => import.Invoke(null, new object[] { dirs })).Players[0].username;
         }
 
         [Fact]
         public void TheScreenSaysSoWhenNoPlayersAreKnown()
         {
-            RecentPlayersStore shared = Mod.Store;
-            Mod.Store = new RecentPlayersStore(Path.Combine(Directory.CreateTempSubdirectory().FullName, "players.json"), 10);
-            try
+            Game.WithFreshStore(() =>
             {
                 Game.OpenRecentPlayers();
                 Assert.Equal(new[] { "Recent players", "> No recent players yet" }, Game.Host.Screen().Skip(2));
-            }
-            finally
-            {
-                Mod.Store = shared;
-            }
+            });
         }
 
         [Fact]
