@@ -25,10 +25,9 @@ namespace RecentPlayers.Example
             while ((line = Console.ReadLine()) != null)
             {
                 string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                string rest = string.Join(" ", words.Skip(1));
                 try
                 {
-                    Run(host, words.FirstOrDefault(), words, rest);
+                    Run(host, words);
                 }
                 catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
                 {
@@ -37,9 +36,11 @@ namespace RecentPlayers.Example
             }
         }
 
-        private static void Run(Host host, string command, string[] words, string rest)
+        private static void Run(Host host, string[] words)
         {
-            switch (command)
+            // What follows the command and, for join, the slot and id: a name or label may hold spaces.
+            string rest = string.Join(" ", words.Skip(1)), name = string.Join(" ", words.Skip(3));
+            switch (words.FirstOrDefault())
             {
                 case "steam":
                     Host.SignIn(ulong.Parse(words[1]));
@@ -58,8 +59,8 @@ namespace RecentPlayers.Example
                         Console.WriteLine("No lobby: host one first.");
                     break;
                 case "join" when words.Length >= 4:
-                    host.Join(int.Parse(words[1]), ulong.Parse(words[2]), string.Join(" ", words.Skip(3)));
-                    Console.WriteLine(string.Join(" ", words.Skip(3)) + " joined slot " + words[1] + ".");
+                    host.Join(int.Parse(words[1]), ulong.Parse(words[2]), name);
+                    Console.WriteLine(name + " joined slot " + words[1] + ".");
                     break;
                 case "leave":
                     Console.WriteLine(host.Leave(int.Parse(words[1])) + " left slot " + words[1] + ".");
