@@ -365,8 +365,8 @@ namespace RecentPlayers
             float menuScale = mainButtons.transform.lossyScale.y;
             // For example, a canvas scale of 2 and a column scale of 1.5 give the panel a local
             // scale of 0.75.
-            float height = canvasScale > 0f && menuScale > 0f ? menuScale / canvasScale : 1f;
-            panel.transform.localScale = new Vector3(height, height, 1f);
+            float scale = canvasScale > 0f && menuScale > 0f ? menuScale / canvasScale : 1f;
+            panel.transform.localScale = new Vector3(scale, scale, 1f);
             if (!loggedStyle && menu != null)
             {
                 loggedStyle = true;
@@ -421,7 +421,7 @@ namespace RecentPlayers
         private static void PlacePanel()
         {
             var corners = new Vector3[4];
-            float topY = float.MinValue, maxRight = float.MaxValue;
+            float topY = float.MinValue, stackLeft = float.MaxValue;
             foreach (Transform row in mainButtons.transform)
             {
                 // Unlike SetMainButtonsVisible, this only counts rows whose own object carries the
@@ -430,17 +430,16 @@ namespace RecentPlayers
                 ((RectTransform)row).GetWorldCorners(corners);
                 var p = canvasRect.InverseTransformPoint(corners[1]); // top-left, canvas-local
                 topY = Mathf.Max(topY, p.y);
-                // Despite its name, maxRight keeps the smallest left x among the rows.
-                maxRight = Mathf.Min(maxRight, p.x); // rows are left-aligned under a shared parent: smallest wins
+                stackLeft = Mathf.Min(stackLeft, p.x); // rows are left-aligned under a shared parent: smallest wins
             }
             var cr = canvasRect.rect;
             // With no active rows to measure, the defaults keep the panel clear of the top-left
             // corner.
-            if (topY == float.MinValue) { topY = cr.yMax - 96f; maxRight = cr.xMin + 48f; } // no stack yet: clear of the corner
+            if (topY == float.MinValue) { topY = cr.yMax - 96f; stackLeft = cr.xMin + 48f; } // no stack yet: clear of the corner
             var rt = (RectTransform)panel.transform;
             // The left edge of the stack is measured from the canvas's left, but never closer than
             // ScreenMargin.
-            float x = Mathf.Max(maxRight - cr.xMin, ScreenMargin); // never under the screen edge
+            float x = Mathf.Max(stackLeft - cr.xMin, ScreenMargin); // never under the screen edge
             float y = -48f;
             rt.anchoredPosition = new Vector2(x, y);
             // measure, then shrink if taller than the canvas
