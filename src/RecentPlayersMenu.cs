@@ -216,7 +216,7 @@ namespace RecentPlayers
             // Starts empty; the text is set only after alignment, so the preferred size measured
             // below reflects the final string.
             var tmp = AddText(mainButtons.transform, "", VersionScale);
-            versionLabel = ((Component)tmp).gameObject;
+            versionLabel = tmp.gameObject;
             versionLabel.name = "RecentPlayers_Version";
             // a layout participant would add its own height to the stack and shove the footer off screen
             versionLabel.AddComponent<LayoutElement>().ignoreLayout = true;
@@ -267,11 +267,10 @@ namespace RecentPlayers
             var corners = new Vector3[4];
             foreach (var g in mainButtons.GetComponentsInChildren<Graphic>(false))
             {
-                var row = g.gameObject;
                 // GetComponentInParent also checks the graphic's own object, so graphics on the
                 // buttons themselves are excluded along with their children. Hidden rows drop out
                 // because only active graphics are listed.
-                if (!(g.enabled && row != versionLabel) || g.GetComponentInParent<Button>() != null) continue;
+                if (!(g.enabled && g.gameObject != versionLabel) || g.GetComponentInParent<Button>() != null) continue;
                 ((RectTransform)g.transform).GetWorldCorners(corners);
                 foreach (var c in corners) { min = Vector3.Min(min, c); max = Vector3.Max(max, c); }
             }
@@ -507,8 +506,7 @@ namespace RecentPlayers
                 group.interactable = true;
                 group.blocksRaycasts = true;
             }
-            var button = go.GetComponent<Button>();
-            button.interactable = true;
+            go.GetComponent<Button>().interactable = true;
             SetClick(go, onClick);
             var label = go.GetComponentInChildren<TMP_Text>(true);
             if (label != null)
