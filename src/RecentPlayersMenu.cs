@@ -222,7 +222,7 @@ namespace RecentPlayers
             versionLabel.AddComponent<LayoutElement>().ignoreLayout = true;
             tmp.horizontalAlignment = HorizontalAlignmentOptions.Right;
             // The alpha tag applies VersionAlpha to the whole string.
-            tmp.text = $"<alpha={VersionAlpha}>mod=TalviTor_RecentPlayers_v1.0.6";
+            tmp.text = $"<alpha={VersionAlpha}>mod=TalviTor_RecentPlayers_v{Mod.Version}";
             var rect = (RectTransform)versionLabel.transform;
             rect.SetAsLastSibling();
             rect.pivot = new Vector2(1f, 0f);

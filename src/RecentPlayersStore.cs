@@ -20,8 +20,8 @@ namespace RecentPlayers
 
     public class ModInfo
     {
-        public string name = "talvitor_recent-players";
-        public string version = "1.0.6";
+        public string name = Mod.ModName;
+        public string version = Mod.Version;
     }
 
     public class RecentPlayer
