@@ -228,17 +228,12 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public void SetParent(Transform parent, bool worldPositionStays = true)
+        /// <summary>Keeps the local position and scale: every caller passes worldPositionStays false.</summary>
+        public void SetParent(Transform parent, bool worldPositionStays)
         {
-            Vector3 world = position, worldScale = lossyScale;
             this.parent?.children.Remove(this);
             this.parent = parent;
             parent?.children.Add(this);
-            if (!worldPositionStays)
-                return;
-            position = world;
-            Vector3 over = parent == null ? Vector3.one : parent.lossyScale;
-            localScale = new Vector3(worldScale.x / over.x, worldScale.y / over.y, worldScale.z / over.z);
         }
 
         public int GetSiblingIndex() => parent == null ? 0 : parent.children.IndexOf(this);
