@@ -53,9 +53,9 @@ namespace RecentPlayers
         }
 
         /// <summary>Takes an earlier file's players and saves them under this store's own path.</summary>
-        public void ImportFrom(string path)
+        public void ImportFrom(string file)
         {
-            players = Read(path);
+            players = Read(file);
             Save();
         }
 
